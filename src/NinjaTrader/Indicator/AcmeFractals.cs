@@ -10,6 +10,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Xml.Serialization;
+using VendorLicense;
 using NinjaTrader;
 using NinjaTrader.Cbi;
 using NinjaTrader.Data;

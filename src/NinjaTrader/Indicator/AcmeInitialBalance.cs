@@ -8,6 +8,7 @@ namespace NinjaTrader.Indicator {
     using System.Windows.Forms;
     using System.Drawing.Design;
     using System.Xml.Serialization;
+    using VendorLicense;
     using NinjaTrader.Cbi;
     using NinjaTrader.Data;
     using NinjaTrader.Gui.Chart;

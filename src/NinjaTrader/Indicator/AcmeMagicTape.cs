@@ -80,7 +80,7 @@ namespace NinjaTrader.Indicator
 		private AMTAttachment attachTo = AMTAttachment.Right;
 		private double priceDirectionRef = 0.0;
 		private AMTTD tickDirectionRef = AMTTD.None;
-		private AMTMode tapeMode = AMTMode.LastPrice;
+		private AMTMode tapeMode = AMTMode.UpDownTick;
 		private Queue trades;					// queue gives first-in, first-out object
 
 		protected override void Initialize()
@@ -184,15 +184,15 @@ namespace NinjaTrader.Indicator
 		#region GetTickDirection
 		/// <summary>
 		/// Returns the direction of the previous trade when the price gives no new signal. In
-		/// LastPrice mode an unchanged price keeps the last direction. In BidAsk mode a price
+		/// UpDownTick mode an unchanged price keeps the last direction. In BidAsk mode a price
 		/// strictly between bid and ask keeps it as well. Before any signal it stays None, and the
 		/// first trade counts as Up whenever its price is above the initial 0.0 reference.
 		/// </summary>
 		private AMTTD GetTickDirection(double price, double bid, double ask)
 		{
-			if (this.tapeMode == AMTMode.LastPrice)
+			if (this.tapeMode == AMTMode.UpDownTick)
 			{
-				// Example in LastPrice mode: prices 10.00, 10.25, 10.25, 10.00 give Up, Up, Up,
+				// Example in UpDownTick mode: prices 10.00, 10.25, 10.25, 10.00 give Up, Up, Up,
 				// Down.
 				if (price > this.priceDirectionRef)
 					this.tickDirectionRef = AMTTD.Up;

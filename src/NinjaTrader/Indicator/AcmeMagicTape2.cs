@@ -9,6 +9,7 @@ namespace NinjaTrader.Indicator
   using System.Drawing.Text;
   using System.Windows.Forms;
   using System.Xml.Serialization;
+  using VendorLicense;
   using NinjaTrader.Data;
   using NinjaTrader.Gui.Design;
   using DisplayNameAttribute = NinjaTrader.Gui.Design.DisplayNameAttribute;
@@ -141,7 +142,7 @@ namespace NinjaTrader.Indicator
           return;
         }
 
-        // The direction is sticky. A trade at an unchanged price (LastPrice mode) or strictly
+        // The direction is sticky. A trade at an unchanged price (UpDownTick mode) or strictly
         // between bid and ask (BidAsk mode) keeps the previous trade's direction. Before any trade
         // has set it, the direction is 0, and such a trade goes into neither list.
         int direction = GetTickDirection(e.Price, currentBid, currentAsk);
@@ -217,7 +218,7 @@ namespace NinjaTrader.Indicator
     /// <summary />
     private int GetTickDirection(double price, double bid, double ask)
     {
-      if (tapeMode == AMT2TapeMode.LastPrice)
+      if (tapeMode == AMT2TapeMode.UpDownTick)
       {
         // tickDirectionRef and priceDirectionRef persist between calls, so a tie leaves the last
         // decided direction in place rather than resetting it to 0.
@@ -233,7 +234,7 @@ namespace NinjaTrader.Indicator
         else if (price <= bid) tickDirectionRef = -1;
       }
 
-      // The reference price is updated after the comparison, so LastPrice mode always compares
+      // The reference price is updated after the comparison, so UpDownTick mode always compares
       // with the previous trade's price.
       if (priceDirectionRef != price) priceDirectionRef = price;
 

@@ -7,9 +7,11 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Text;
 using System.Windows.Forms;
 using System.Xml.Serialization;
+using VendorLicense;
 using NinjaTrader.Cbi;
 using NinjaTrader.Data;
 using NinjaTrader.Gui.Design;
+using DisplayNameAttribute = NinjaTrader.Gui.Design.DisplayNameAttribute;
 #endregion
 
 namespace NinjaTrader.Indicator {

@@ -6,6 +6,7 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.Xml.Serialization;
+using VendorLicense;
 using NinjaTrader.Cbi;
 using NinjaTrader.Gui.Chart;
 #endregion

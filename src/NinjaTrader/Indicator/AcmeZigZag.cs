@@ -6,29 +6,12 @@ using System.Xml.Serialization;
 using System.ComponentModel;
 using System.Drawing.Drawing2D;
 using System.Collections.Generic;
+using VendorLicense;
 using NinjaTrader.Cbi;
 using NinjaTrader.Data;
 using NinjaTrader.Gui;
 using NinjaTrader.Gui.Design;
 using NinjaTrader.Gui.Chart;
-
-#region AZZSwingType
-
-public enum AZZSwingType
-{
-    Points,
-    Percent
-}
-#endregion
-
-#region AZZSizeDisplay
-
-public enum AZZSizeDisplay
-{
-    Ticks,
-    Points
-}
-#endregion
 
 namespace NinjaTrader.Indicator
 {
