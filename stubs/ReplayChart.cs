@@ -157,7 +157,8 @@ namespace HostStandIn
 			}
 			Call(() => indicator.GetMinMaxValues(cc, ref min, ref max));
 
-			Rectangle bounds = new Rectangle(0, 0, width, height);
+			// The price panel leaves a margin above and below the bars.
+			Rectangle bounds = new Rectangle(0, 16, width, height - 32);
 			cc.SetScale(bounds, min, max);
 			Bitmap bitmap = new Bitmap(width, height);
 			using (Graphics graphics = Graphics.FromImage(bitmap))

@@ -64,7 +64,7 @@ namespace AcmeIndicators.Tests
 				AssertShaded(bitmap, chart.ChartControl.GetXByTime(day.AddHours(10)), chart.ChartControl.GetXByTime(day.AddHours(10.5)));
 			string title = "Open\n" + DateTime.Parse("10:00").ToShortTimeString() + " - " + Host.Day.AddHours(10.5).ToShortTimeString();
 			List<Point> titles = Host.FindText(bitmap, title, TitleFont(chart), Color.Black, Centre());
-			Assert.Equal(2, titles.Count(p => p.Y < 20));
+			Assert.Equal(2, titles.Count(p => p.Y < 40));
 			Assert.Equal(2, titles.Count(p => p.Y > 250));
 			Assert.Equal(4, titles.Count);
 			Host.NoErrors(chart);
