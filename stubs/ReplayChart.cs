@@ -156,9 +156,12 @@ namespace HostStandIn
 				max = Math.Max(max, bars[0].Get(i).High);
 			}
 			Call(() => indicator.GetMinMaxValues(cc, ref min, ref max));
+			// The price scale leaves 16 pixels above and below the bars.
+			double margin = (max - min) * 16 / (height - 32);
+			min -= margin;
+			max += margin;
 
-			// The price panel leaves a margin above and below the bars.
-			Rectangle bounds = new Rectangle(0, 16, width, height - 32);
+			Rectangle bounds = new Rectangle(0, 0, width, height);
 			cc.SetScale(bounds, min, max);
 			Bitmap bitmap = new Bitmap(width, height);
 			using (Graphics graphics = Graphics.FromImage(bitmap))

@@ -80,9 +80,9 @@ namespace AcmeIndicators.Tests
 			Assert.DoesNotContain(ink, p => bitmap.GetPixel(p.X, p.Y).B < 250);
 			Assert.InRange((ink.Min(p => p.X) + ink.Max(p => p.X)) / 2, 295, 305);
 			Assert.InRange((ink.Min(p => p.Y) + ink.Max(p => p.Y)) / 2, 195, 205);
-			// The font is 10% of the panel's height: 36.8 pixels, so capitals about 27.
+			// The font is 10% of the height: 40 pixels, so capitals about 29.
 			Assert.InRange(ink.Max(p => p.Y) - ink.Min(p => p.Y), 25, 40);
-			Assert.Single(Host.FindText(bitmap, "ES 03-26", new Font(chart.ChartControl.Font.Name, (400 - 32) * 0.1f, FontStyle.Regular, GraphicsUnit.Pixel), Color.FromArgb(127, 127, 255)));
+			Assert.Single(Host.FindText(bitmap, "ES 03-26", new Font(chart.ChartControl.Font.Name, 40, FontStyle.Regular, GraphicsUnit.Pixel), Color.FromArgb(127, 127, 255)));
 			Host.NoErrors(chart);
 		}
 	}
