@@ -141,9 +141,7 @@ namespace NinjaTrader.Data
 
 	public class Connection
 	{
-		private readonly ConnectionOptions options = new ConnectionOptions();
-
-		public ConnectionOptions Options { get { return options; } }
+		public ConnectionOptions Options { get; } = new ConnectionOptions();
 
 		/// <summary>
 		/// The replay's clock: the time of the event being handled.
@@ -163,9 +161,7 @@ namespace NinjaTrader.Data
 
 	public class BarsData
 	{
-		private readonly ChartStyle chartStyle = new ChartStyle();
-
-		public ChartStyle ChartStyle { get { return chartStyle; } }
+		public ChartStyle ChartStyle { get; } = new ChartStyle();
 	}
 
 	/// <summary>
@@ -174,7 +170,6 @@ namespace NinjaTrader.Data
 	public class Bars
 	{
 		private readonly List<Bar> bars = new List<Bar>();
-		private readonly BarsData barsData = new BarsData();
 
 		internal Bars(Period period, Session session, MarketData marketData)
 		{
@@ -194,7 +189,7 @@ namespace NinjaTrader.Data
 		public BarsType BarsType { get; private set; }
 		public Session Session { get; private set; }
 		public MarketData MarketData { get; private set; }
-		public BarsData BarsData { get { return barsData; } }
+		public BarsData BarsData { get; } = new BarsData();
 		public int Count { get { return bars.Count; } }
 		public int CurrentBar { get; internal set; }
 		public int TickCount { get { return bars[CurrentBar].Ticks; } }
@@ -223,10 +218,10 @@ namespace NinjaTrader.Data
 		internal bool Add(MarketDataEventArgs print, out bool inSession)
 		{
 			DateTime sessionBegin = DateTime.MinValue, sessionEnd = DateTime.MinValue;
-			inSession = Session.InSession(print.Time, Period, true);
+			Session.GetNextBeginEnd(print.Time, ref sessionBegin, ref sessionEnd);
+			inSession = print.Time > sessionBegin;
 			if (!inSession)
 				return false;
-			Session.GetNextBeginEnd(print.Time, ref sessionBegin, ref sessionEnd);
 
 			Bar last = bars.Count > 0 ? bars[bars.Count - 1] : null;
 			DateTime stamp = print.Time;

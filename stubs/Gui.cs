@@ -18,9 +18,7 @@ namespace NinjaTrader.Gui.Chart
 
 	public class ChartStyle
 	{
-		private int barWidthUI = 3;
-
-		public int BarWidthUI { get { return barWidthUI; } }
+		public int BarWidthUI { get { return 3; } }
 
 		public int GetBarPaintWidth(int barWidth)
 		{
@@ -40,14 +38,11 @@ namespace NinjaTrader.Gui.Chart
 		internal ChartControl(Bars bars)
 		{
 			this.bars = bars;
-			BarSpace = 8;
-			BarMarginRight = 8;
-			ShowBarsRequired = true;
 		}
 
-		public int BarSpace { get; internal set; }
-		public int BarMarginRight { get; internal set; }
-		public bool ShowBarsRequired { get; private set; }
+		public int BarSpace { get { return 8; } }
+		public int BarMarginRight { get { return 8; } }
+		public bool ShowBarsRequired { get { return true; } }
 		public int FirstBarPainted { get; internal set; }
 		public int LastBarPainted { get; internal set; }
 		public Font Font { get { return font; } }

@@ -34,11 +34,6 @@ namespace AcmeIndicators.Tests
 			return new Font(chart.ChartControl.Font.FontFamily, 8, chart.ChartControl.Font.Style, GraphicsUnit.Pixel);
 		}
 
-		static StringFormat Centre()
-		{
-			return new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
-		}
-
 		/// <summary>
 		/// Whether the middle row of the bitmap is shaded from x0 to x1 and not just outside.
 		/// </summary>
@@ -63,7 +58,7 @@ namespace AcmeIndicators.Tests
 			foreach (DateTime day in new[] { Host.Day, Day2 })
 				AssertShaded(bitmap, chart.ChartControl.GetXByTime(day.AddHours(10)), chart.ChartControl.GetXByTime(day.AddHours(10.5)));
 			string title = "Open\n" + DateTime.Parse("10:00").ToShortTimeString() + " - " + Host.Day.AddHours(10.5).ToShortTimeString();
-			List<Point> titles = Host.FindText(bitmap, title, TitleFont(chart), Color.Black, Centre());
+			List<Point> titles = Host.FindText(bitmap, title, TitleFont(chart), Color.Black, Host.Centre());
 			Assert.Equal(2, titles.Count(p => p.Y < 40));
 			Assert.Equal(2, titles.Count(p => p.Y > 250));
 			Assert.Equal(4, titles.Count);

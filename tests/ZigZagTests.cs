@@ -29,6 +29,26 @@ namespace AcmeIndicators.Tests
 		}
 
 		[Fact]
+		public void ComputesAndPaintsNothingWithoutALicence()
+		{
+			AcmeZigZag zigZag = new AcmeZigZag();
+			ReplayChart chart = Host.Start(zigZag, Host.Closes(Open, Swings), DateTime.MaxValue, licensed: false);
+			Bitmap bitmap = chart.Paint(200, 100);
+
+			Assert.Equal(0, Host.Get<long>(zigZag, "refID"));
+			Assert.DoesNotContain(Enumerable.Range(0, Swings.Length), i => zigZag.Value.IsValidPlot(i));
+			Assert.Equal(200 * 100, Host.Count(bitmap, Color.White, 0));
+			Assert.Contains("No licence", zigZag.Summary);
+			Host.NoErrors(chart);
+		}
+
+		[Fact]
+		public void HoldsTheSwingsInValue()
+		{
+			Assert.Equal(new[] { "3 103", "6 100", "10 104" }, Points(new AcmeZigZag(), Host.Closes(Open, Swings)));
+		}
+
+		[Fact]
 		public void ReversesOnlyBeyondTheSwingValueInPointsOrPercent()
 		{
 			Assert.Empty(Points(new AcmeZigZag { SwingValue = 2 }, Host.Closes(Open, 100, 100, 100, 101, 102, 101, 100.5)));
@@ -62,11 +82,6 @@ namespace AcmeIndicators.Tests
 			return new Font("Segoe UI", 8, FontStyle.Regular, GraphicsUnit.Pixel);
 		}
 
-		static StringFormat Centre()
-		{
-			return new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
-		}
-
 		[Fact]
 		public void JoinsAndLabelsTheSwings()
 		{
@@ -74,8 +89,8 @@ namespace AcmeIndicators.Tests
 			ReplayChart chart = Host.Start(zigZag, Labelled, DateTime.MaxValue);
 			Bitmap bitmap = chart.Paint(200, 200);
 
-			Point low = Host.FindText(bitmap, "\u25B5\n12t (3b/3m)", LabelFont(), Color.Green, Centre()).Single();
-			Point high = Host.FindText(bitmap, "\n16t (4b/4m)\n\u25BF", LabelFont(), Color.Blue, Centre()).Single();
+			Point low = Host.FindText(bitmap, "\u25B5\n12t (3b/3m)", LabelFont(), Color.Green, Host.Centre()).Single();
+			Point high = Host.FindText(bitmap, "\n16t (4b/4m)\n\u25BF", LabelFont(), Color.Blue, Host.Centre()).Single();
 			Func<int, int> x = i => chart.ChartControl.GetXByBarIdx(chart.BarsArray[0], i);
 			Assert.InRange(low.X, x(6) - 30, x(6));
 			Assert.InRange(high.X, x(10) - 30, x(10));
@@ -94,8 +109,8 @@ namespace AcmeIndicators.Tests
 			ReplayChart chart = Host.Start(zigZag, Labelled, DateTime.MaxValue);
 			Bitmap bitmap = chart.Paint(200, 200);
 
-			Assert.Single(Host.FindText(bitmap, "\n3p (3b/3m)\n100.00", LabelFont(), Color.Green, Centre()));
-			Assert.Single(Host.FindText(bitmap, "104.00\n4p (4b/4m)", LabelFont(), Color.Blue, Centre()));
+			Assert.Single(Host.FindText(bitmap, "\n3p (3b/3m)\n100.00", LabelFont(), Color.Green, Host.Centre()));
+			Assert.Single(Host.FindText(bitmap, "104.00\n4p (4b/4m)", LabelFont(), Color.Blue, Host.Centre()));
 
 			double min = 101.5, max = 102;
 			zigZag.GetMinMaxValues(chart.ChartControl, ref min, ref max);
