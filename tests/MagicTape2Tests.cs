@@ -12,24 +12,18 @@ namespace AcmeIndicators.Tests
 {
 	public class MagicTape2Tests
 	{
-		static readonly DateTime Live = Host.Day.AddHours(10);
+		static readonly DateTime Live = Host.Live;
 
-		/// <summary>
-		/// Live events a second apart from ten o'clock on: Last prints as (price, volume), and
-		/// quotes as (Bid or Ask, price).
-		/// </summary>
-		static ReplayChart Run(AcmeMagicTape2 tape, params object[] events)
+		static ReplayChart Run(AcmeMagicTape2 tape, params Tuple<MarketDataType, double, long>[] events)
 		{
-			var live = events.Select((e, i) => e is Tuple<double, long> last ? Host.Print(Live.AddSeconds(i + 1), last.Item1, last.Item2)
-				: Host.Print(Live.AddSeconds(i + 1), ((Tuple<MarketDataType, double>)e).Item2, 10, ((Tuple<MarketDataType, double>)e).Item1));
-			ReplayChart chart = Host.Start(tape, Host.Bar(Live, 100, 100.25, 99.75, 100).Concat(live), Live.AddSeconds(1));
+			ReplayChart chart = Host.Start(tape, Host.Bar(Live, 100, 100.25, 99.75, 100).Concat(Host.Tape(events)), Live.AddSeconds(1));
 			Host.NoErrors(chart);
 			return chart;
 		}
 
-		static Tuple<double, long> Last(double price, long volume = 10)
+		static Tuple<MarketDataType, double, long> Last(double price, long volume = 10)
 		{
-			return Tuple.Create(price, volume);
+			return Host.Last(price, volume);
 		}
 
 		static string Print(object tick)
@@ -57,7 +51,7 @@ namespace AcmeIndicators.Tests
 		public void TakesTheSideFromTheBidAndAskAndIgnoresPrintsOutsideTheSession()
 		{
 			AcmeMagicTape2 tape = new AcmeMagicTape2 { TapeMode = AMT2TapeMode.BidAsk };
-			ReplayChart chart = Run(tape, Tuple.Create(MarketDataType.Bid, 99.75), Tuple.Create(MarketDataType.Ask, 100.25),
+			ReplayChart chart = Run(tape, Host.Quote(MarketDataType.Bid, 99.75), Host.Quote(MarketDataType.Ask, 100.25),
 				Last(100.25), Last(100), Last(99.75), Last(100));
 			Assert.Equal(new[] { "100 10", "100.25 10" }, List(tape, "buyTicks"));
 			Assert.Equal(new[] { "100 10", "99.75 10" }, List(tape, "sellTicks"));

@@ -13,26 +13,8 @@ namespace AcmeIndicators.Tests
 	[Collection("Sound files")]
 	public class MagicTapeTests
 	{
-		static readonly DateTime Live = Host.Day.AddHours(10);
+		static readonly DateTime Live = Host.Live;
 		static readonly IEnumerable<MarketDataEventArgs> History = Host.Bar(Live, 100, 100.25, 99.75, 100);
-
-		/// <summary>
-		/// Live events a second apart from ten o'clock on.
-		/// </summary>
-		static List<MarketDataEventArgs> Events(params Tuple<MarketDataType, double, long>[] events)
-		{
-			return events.Select((e, i) => Host.Print(Live.AddSeconds(i + 1), e.Item2, e.Item3, e.Item1)).ToList();
-		}
-
-		static Tuple<MarketDataType, double, long> Last(double price, long volume = 1)
-		{
-			return Tuple.Create(MarketDataType.Last, price, volume);
-		}
-
-		static Tuple<MarketDataType, double, long> Quote(MarketDataType side, double price)
-		{
-			return Tuple.Create(side, price, 10L);
-		}
 
 		static ReplayChart Run(AcmeMagicTape tape, IEnumerable<MarketDataEventArgs> live)
 		{
@@ -54,7 +36,7 @@ namespace AcmeIndicators.Tests
 		public void KeepsTheNewestLivePrintsByTickDirection()
 		{
 			AcmeMagicTape tape = new AcmeMagicTape { MaxRows = 3 };
-			Run(tape, Events(Last(100), Last(100.25), Last(100.25), Last(100), Last(99.75)));
+			Run(tape, Host.Tape(Host.Last(100), Host.Last(100.25), Host.Last(100.25), Host.Last(100), Host.Last(99.75)));
 
 			Assert.Equal(new[] { "100.25 1 Up", "100 1 Down", "99.75 1 Down" }, Tape(tape));
 		}
@@ -63,8 +45,8 @@ namespace AcmeIndicators.Tests
 		public void TakesTheSideFromTheBidAndAskAndKeepsItInBetween()
 		{
 			AcmeMagicTape tape = new AcmeMagicTape { TapeMode = AMTMode.BidAsk };
-			Run(tape, Events(Quote(MarketDataType.Bid, 99.75), Quote(MarketDataType.Ask, 100.25),
-				Last(100.25), Last(100), Last(99.75), Last(100)));
+			Run(tape, Host.Tape(Host.Quote(MarketDataType.Bid, 99.75), Host.Quote(MarketDataType.Ask, 100.25),
+				Host.Last(100.25), Host.Last(100), Host.Last(99.75), Host.Last(100)));
 
 			Assert.Equal(new[] { "100.25 1 Up", "100 1 Up", "99.75 1 Down", "100 1 Down" }, Tape(tape));
 		}
@@ -73,7 +55,7 @@ namespace AcmeIndicators.Tests
 		public void FiltersSmallPrintsInSessionAndEthPrintsByShowAllEth()
 		{
 			DateTime evening = Host.Day.AddHours(17);
-			var prints = Events(Last(100, 3), Last(100.25, 7)).Concat(new[] { Host.Print(evening, 100.5, 1) }).ToList();
+			var prints = Host.Tape(Host.Last(100, 3), Host.Last(100.25, 7)).Concat(new[] { Host.Print(evening, 100.5, 1) }).ToList();
 
 			AcmeMagicTape all = new AcmeMagicTape { MinimumSize = 5 };
 			Run(all, prints);
@@ -87,7 +69,7 @@ namespace AcmeIndicators.Tests
 		[Fact]
 		public void PlaysTheBuyAndSellBlockSounds()
 		{
-			var blocks = Events(Last(100, 60), Last(99.75, 60));
+			var blocks = Host.Tape(Host.Last(100, 60), Host.Last(99.75, 60));
 			using (Host.Sound buy = new Host.Sound("TapeBuyBlock.wav"))
 			using (Host.Sound sell = new Host.Sound("TapeSellBlock.wav"))
 			{
@@ -106,7 +88,7 @@ namespace AcmeIndicators.Tests
 		public void PaintsTheNewestRowOnTopWithItsColourAndBlockMarker()
 		{
 			AcmeMagicTape tape = new AcmeMagicTape { BlockSize = 50, MegaBlockSize = 100 };
-			ReplayChart chart = Run(tape, Events(Last(100, 2), Last(99.75, 60), Last(100, 150)));
+			ReplayChart chart = Run(tape, Host.Tape(Host.Last(100, 2), Host.Last(99.75, 60), Host.Last(100, 150)));
 			Bitmap bitmap = chart.Paint(400, 200);
 
 			Font font = new Font(chart.ChartControl.Font.Name, 7f, FontStyle.Regular);
