@@ -31,6 +31,11 @@ namespace AcmeIndicators.Tests
 			string text = Timer(new AcmeBarTimer(), data, Ten.AddSeconds(30), new Period(PeriodType.Minute, 5));
 
 			Assert.Equal("Remaining: 01m 40s - " + string.Format("{0:H:mm tt}", Ten.AddMinutes(5)), text);
+
+			// A bar of two hours closing at 16:00 counts its whole minutes.
+			DateTime last = Ten.AddHours(4).AddMinutes(12).AddSeconds(52);
+			text = Timer(new AcmeBarTimer(), Host.Bar(Ten, 100, 101, 99, 100).Concat(new[] { Host.Print(last, 100) }), last, new Period(PeriodType.Minute, 120));
+			Assert.Equal("Remaining: 107m 08s - " + string.Format("{0:H:mm tt}", Ten.AddHours(6)), text);
 		}
 
 		[Fact]

@@ -44,9 +44,12 @@ namespace AcmeIndicators.Tests
 		[Fact]
 		public void TakesALineAtTheTargetMinuteOfEachDay()
 		{
-			var data = Bar(Host.Day, 9.9, 90, 91).Concat(Line100).Concat(Host.Bar(Day2.AddHours(10), 95, 96, 94, 95.5));
+			// The third day is the second's date a year on.
+			var data = Bar(Host.Day, 9.9, 90, 91).Concat(Line100).Concat(Host.Bar(Day2.AddHours(10), 95, 96, 94, 95.5))
+				.Concat(Host.Bar(Day2.AddYears(1).AddHours(10), 97, 98, 96, 97));
 
-			Assert.Equal(new[] { Tuple.Create(Host.Day.AddHours(10), 100.0), Tuple.Create(Day2.AddHours(10), 95.5) }, Run(new AcmeTimePriceLine(), data));
+			Assert.Equal(new[] { Tuple.Create(Host.Day.AddHours(10), 100.0), Tuple.Create(Day2.AddHours(10), 95.5),
+				Tuple.Create(Day2.AddYears(1).AddHours(10), 97.0) }, Run(new AcmeTimePriceLine(), data));
 			foreach (var value in new[] { Tuple.Create(ATPLPriceValue.Open, 99.0), Tuple.Create(ATPLPriceValue.High, 101.0), Tuple.Create(ATPLPriceValue.Low, 98.0) })
 				Assert.Equal(value.Item2, Run(new AcmeTimePriceLine { PriceValue = value.Item1 }, Line100).Single().Item2);
 		}
@@ -55,6 +58,12 @@ namespace AcmeIndicators.Tests
 		public void ALaterBarReachingTheLineCoversIt()
 		{
 			Assert.Empty(Run(new AcmeTimePriceLine(), Line100.Concat(Bar(Day2, 9.75, 99.5, 100.25))));
+
+			// After its own line at 95.5, the second day's bar reaching both lines covers the first day's only.
+			var twoLines = Line100.Concat(Host.Bar(Day2.AddHours(10), 95, 96, 94, 95.5));
+			Assert.Equal(new[] { Tuple.Create(Day2.AddHours(10), 95.5) }, Run(new AcmeTimePriceLine(), twoLines.Concat(Bar(Day2, 10.5, 95, 100.25))));
+			// One bar of the third day covers both.
+			Assert.Empty(Run(new AcmeTimePriceLine(), twoLines.Concat(Bar(Day2.AddDays(1), 10.5, 95, 100.25))));
 		}
 
 		[Fact]

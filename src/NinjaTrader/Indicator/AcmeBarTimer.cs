@@ -123,9 +123,9 @@ namespace NinjaTrader.Indicator
 					= Bars.Get(Bars.Count-1).Time.Subtract(this.HowSoonIsNow());
 				// The last bar's time stamp is its closing time, so the difference is the time
 				// left. For example, a bar stamped 10:05:00 with now at 10:03:20 shows 01m 40s.
-				// Only the minute and second parts are shown, so an hour or more drops out.
+				// Whole minutes are shown, so an hour or more counts as minutes, e.g. 107m 08s.
 				msg = string.Format("Remaining: {0:00}m {1:00}s - {2:H:mm tt}",
-					System.Math.Abs(remaining.Minutes),
+					System.Math.Abs((int)remaining.TotalMinutes),
 					System.Math.Abs(remaining.Seconds),
 					Time[0]);
 				break;

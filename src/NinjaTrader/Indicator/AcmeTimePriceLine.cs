@@ -36,7 +36,7 @@ namespace NinjaTrader.Indicator {
 		private SolidBrush labelBrush = null;
 		private Font labelFont = null;
 		private StringFormat centerFormat = null;
-		private Dictionary<Int32 /*day-of-year*/, Target> nakedTargetsDate = null;
+		private Dictionary<Int32 /*year and day-of-year*/, Target> nakedTargetsDate = null;
 		private Dictionary<Double /*price*/, Target> nakedTargetsPrice = null;
 		protected long refID;
 
@@ -99,13 +99,10 @@ namespace NinjaTrader.Indicator {
 			{
 				Target target = null;
 				Int32 key;
-				Boolean contains;
 				Double price;
-				// A day that already has a line is never checked for coverage, so the anchor day
-				// cannot cover its own line. A day with no line yet is checked on every bar that
-				// is not the anchor bar. Keys are day-of-year only, so the same day number in a
-				// later year is treated as already recorded.
-				if (!(contains = nakedTargetsDate.ContainsKey(key = Time[0].DayOfYear))) {
+				// Every bar but the anchor bar is checked for coverage, and no day covers its own
+				// line. Keys hold the year and the day-of-year, so each date has its own.
+				if (!nakedTargetsDate.ContainsKey(key = Time[0].Year * 1000 + Time[0].DayOfYear)) {
 					// Only an exact time-of-day match on a 1-minute bar creates a line. A day with
 					// no bar at that minute gets no line.
 					if (Time[0].TimeOfDay == targetTime.TimeOfDay) {
@@ -135,7 +132,7 @@ namespace NinjaTrader.Indicator {
 						return;
 					}
 				}
-				if (!contains && coverNakedPrices) CheckNakedness(Time[0], High[0], Low[0]);
+				if (coverNakedPrices) CheckNakedness(Time[0], High[0], Low[0], key);
 			}
 		}
 
@@ -143,21 +140,21 @@ namespace NinjaTrader.Indicator {
 
 		#region CheckNakedness
 
-		private void CheckNakedness(DateTime ts, Double h, Double l) {
+		private void CheckNakedness(DateTime ts, Double h, Double l, Int32 key) {
 			// With the session filter on, bars outside the instrument's default session never
 			// cover a line.
 			if (coverNakedPricesInSessionOnly && !session.InSession(ts, BarsArray[1].Period, true)) return;
 			Target target = null;
 			// Walks every tick from low to high, rounding each step to the tick grid so the keys
-			// match stored prices exactly. It stops at the first match, so at most one line is
-			// covered per bar even when the range spans several. Example: low 100.00, high 100.50,
-			// tick 0.25 tests 100.00, 100.25 and 100.50.
-			for (double b = l; b <= h; b = Instrument.MasterInstrument.Round2TickSize(b + TickSize)) if (nakedTargetsPrice.TryGetValue(b, out target)) break;
-			if (target == null) return; // no overlap
-			// Both maps must be updated together, because Plot draws from the date map and
-			// coverage searches the price map.
-			nakedTargetsPrice.Remove(target.Price);
-			nakedTargetsDate.Remove(target.Key);
+			// match stored prices exactly, and covers every line it meets but the day's own.
+			// Example: low 100.00, high 100.50, tick 0.25 tests 100.00, 100.25 and 100.50.
+			for (double b = l; b <= h; b = Instrument.MasterInstrument.Round2TickSize(b + TickSize)) {
+				if (!nakedTargetsPrice.TryGetValue(b, out target) || target.Key == key) continue;
+				// Both maps must be updated together, because Plot draws from the date map and
+				// coverage searches the price map.
+				nakedTargetsPrice.Remove(target.Price);
+				nakedTargetsDate.Remove(target.Key);
+			}
 		}
 
 		#endregion
@@ -305,7 +302,7 @@ namespace NinjaTrader.Indicator {
 		#region Target
 
 		/// <summary>
-		/// Key holds the day-of-year so a covered line can also be removed from the date map.
+		/// Key holds the year and day-of-year so a covered line can also be removed from the date map.
 		/// </summary>
 		internal sealed class Target {
 			internal Double Price;
