@@ -72,6 +72,11 @@ namespace AcmeIndicators.Tests
 			AcmeFractals bottom = new AcmeFractals();
 			Run(bottom, Bars(20, 19, 18, 17, 16, 15, 14, 10, 10, 10, 14, 15, 16, 17, 18));
 			Assert.Equal(new[] { "9 Valley 8" }, Fractals(bottom));
+
+			// Period 2 reads a flat top up to seven bars back.
+			AcmeFractals two = new AcmeFractals { Period = 1 };
+			Run(two, Bars(10, 12, 11, 12, 12, 10, 9, 8, 9, 10));
+			Assert.Equal(new[] { "7 Valley 6" }, Fractals(two));
 		}
 
 		[Fact]

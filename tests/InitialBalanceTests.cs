@@ -90,8 +90,9 @@ namespace AcmeIndicators.Tests
 			Run(combined, Session(Host.Day, 60, price).Concat(Session(Day2, 60, price)), DateTime.MaxValue);
 			Assert.Equal(new[] { Host.Day, Day2 }.Select(d => Tuple.Create(d.AddHours(9.5), d.AddHours(16), true)), Ranges(combined).Select(Span));
 
-			// The ETH chart session holds the evening before and the regular session.
-			var evening = Host.Closes(Host.Day.AddHours(18).AddMinutes(1), 90, 91, 92);
+			// The ETH chart session holds the evening before and the regular session. The evening's
+			// first hour ends at 19:00, before the bar that trades 95.
+			var evening = Host.Closes(Host.Day.AddHours(18).AddMinutes(1), Enumerable.Range(0, 61).Select(i => i < 60 ? 90.0 + i % 3 : 95).ToArray());
 			var nextMorning = Session(Day2, 60, price);
 			AcmeInitialBalance together = new AcmeInitialBalance { CombineSessionProfiles = true };
 			Run(together, evening.Concat(nextMorning), DateTime.MaxValue, Eth);
@@ -99,7 +100,7 @@ namespace AcmeIndicators.Tests
 
 			AcmeInitialBalance split = new AcmeInitialBalance();
 			Run(split, evening.Concat(nextMorning), DateTime.MaxValue, Eth);
-			Assert.Equal(new[] { Tuple.Create(Host.Day.AddHours(18).AddMinutes(1), Day2.AddHours(9.5), false), Tuple.Create(Day2.AddHours(9.5), Day2.AddHours(16), true) },
+			Assert.Equal(new[] { Tuple.Create(Host.Day.AddHours(18), Day2.AddHours(9.5), false), Tuple.Create(Day2.AddHours(9.5), Day2.AddHours(16), true) },
 				Ranges(split).Select(Span));
 			Assert.Equal(new double[] { 92, 90 }, Levels(Ranges(split)[0]).Take(2));
 			Assert.Equal(new double[] { 102, 100 }, Levels(Ranges(split)[1]).Take(2));

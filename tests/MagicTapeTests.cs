@@ -103,6 +103,12 @@ namespace AcmeIndicators.Tests
 
 			Bitmap empty = Run(new AcmeMagicTape { AttachTo = AMTAttachment.Left }, new MarketDataEventArgs[0]).Paint(400, 200);
 			Assert.True(Host.FindText(empty, "T & S Off (Historical)", font, Color.White).Single().X < 160);
+
+			// A first print between the bid and the ask has no side yet: it takes the label colour.
+			ReplayChart between = Run(new AcmeMagicTape { TapeMode = AMTMode.BidAsk },
+				Host.Tape(Host.Quote(MarketDataType.Bid, 99.75), Host.Quote(MarketDataType.Ask, 100.25), Host.Last(100)));
+			Assert.Single(Host.FindText(between.Paint(400, 200), "100.00", font, Color.White));
+			Host.NoErrors(between);
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Drawing2D;
 using System.IO;
 using System.Linq;
 using HostStandIn;
@@ -100,6 +101,11 @@ namespace AcmeIndicators.Tests
 			Assert.Contains(Enumerable.Range(midY - 2, 5), y => bitmap.GetPixel(x(8), y).R > 200 && bitmap.GetPixel(x(8), y).G < 150);
 			Assert.False(chart.Texts.ContainsKey("AZZMagnitudeError"));
 			Host.NoErrors(chart);
+
+			// A dotted line leaves gaps in the same path.
+			ReplayChart dotted = Host.Start(new AcmeZigZag { ZZHColor = Color.Blue, ZZLColor = Color.Green, LineColor = Color.Red, LineStyle = DashStyle.Dot }, Labelled, DateTime.MaxValue);
+			Assert.InRange(Host.Count(dotted.Paint(200, 200), Color.Red, 100), 1, Host.Count(bitmap, Color.Red, 100) * 3 / 4);
+			Host.NoErrors(dotted);
 		}
 
 		[Fact]

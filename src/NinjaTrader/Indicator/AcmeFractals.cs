@@ -147,8 +147,9 @@ namespace NinjaTrader.Indicator
         protected override void OnBarUpdate()
         {
             // Nothing runs until refID is nonzero and enough bars exist for the look-back that
-            // IsPeak and IsValley read on both sides of the candidate bar.
-            if ((refID == 0) || (CurrentBar < (period * 3)))
+            // IsPeak and IsValley read on both sides of the candidate bar, up to 2 x period + 3
+            // bars back for a flat top or bottom.
+            if ((refID == 0) || (CurrentBar < Math.Max(period * 3, period * 2 + 3)))
                 return;
 
             AFractal nf = null;

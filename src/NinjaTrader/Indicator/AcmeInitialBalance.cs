@@ -158,7 +158,7 @@ namespace NinjaTrader.Indicator {
                         // The ETH range ends at whichever comes first, the chart session end or
                         // the next RTH open, so the two ranges don't overlap in time.
                         DateTime end = (barSessionEnd < nextRTHBegin) ? barSessionEnd : nextRTHBegin;
-                        CreateAIB(ab, Time[0], end, false);
+                        CreateAIB(ab, barSessionBegin, end, false);
                     }
                     else if (Time[0] > nextRTHBegin) {
                         // Only an ETH range can be followed by an RTH one. The anchor-bar check

@@ -266,7 +266,7 @@ namespace NinjaTrader.Indicator
 
 					TapePrint tp = null;
 					string blocks = null;
-					SolidBrush brush = null;
+					SolidBrush brush = textBrush;
 					string time, prc, vol;
 					time = prc = vol = null;
 					SizeF timeSize = SizeF.Empty;
@@ -288,7 +288,7 @@ namespace NinjaTrader.Indicator
 						prcSize = graphics.MeasureString(prc, tapeFont);
 
 						// A print with direction None keeps the brush of the previously drawn row.
-						// On the first row that brush is still null.
+						// On the first row that brush is the label colour.
 						if (tp.Direction == AMTTD.Up)
 						{
 							brush =  textBrushBuy;

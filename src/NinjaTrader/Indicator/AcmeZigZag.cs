@@ -130,6 +130,7 @@ namespace NinjaTrader.Indicator
 			// Pixel units make labelFontSize match the pixel offsets used when labels are placed.
 			labelFont = new Font("Segoe UI", labelFontSize, labelFontBold ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Pixel);
 			linePen = new Pen(AcmeColor.Create(lineOpacity, lineColor), lineWidth);
+			linePen.DashStyle = lineStyle;
         }
 
         protected override void OnTermination()
