@@ -60,6 +60,11 @@ namespace AcmeIndicators.Tests
 			AcmeFractals fractals = new AcmeFractals();
 			Run(fractals, Bars(Peak.Take(11).ToArray()), Open.AddMinutes(9).AddSeconds(1));
 			Assert.Equal(new[] { "7 Peak 20" }, Fractals(fractals));
+
+			// A later print of bar 10 above the peak takes it back.
+			AcmeFractals broken = new AcmeFractals();
+			Run(broken, Bars(Peak.Take(10).ToArray()).Concat(Then(10, 21, 12)), Open.AddMinutes(9).AddSeconds(1));
+			Assert.Empty(Fractals(broken));
 		}
 
 		[Fact]

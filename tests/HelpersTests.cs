@@ -65,6 +65,7 @@ namespace AcmeIndicators.Tests
 		{
 			Assert.Equal(2, AcmeUtils.DecimalsForTickSize(0.25));
 			Assert.Equal(5, AcmeUtils.DecimalsForTickSize(0.03125));
+			Assert.Equal(0, AcmeUtils.DecimalsForTickSize(1));
 			Assert.Equal("ES 03 26", AcmeUtils.GetCleanFileName("ES 03/26"));
 			Period period = new Period(PeriodType.Minute, 5);
 			Assert.Equal("ES 03 26-5 Minute-RTH ETH-swings.csv", AcmeUtils.FileNameFor("ES 03/26", "RTH/ETH", period, "swings"));

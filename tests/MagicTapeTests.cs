@@ -39,6 +39,11 @@ namespace AcmeIndicators.Tests
 			Run(tape, Host.Tape(Host.Last(100), Host.Last(100.25), Host.Last(100.25), Host.Last(100), Host.Last(99.75)));
 
 			Assert.Equal(new[] { "100.25 1 Up", "100 1 Down", "99.75 1 Down" }, Tape(tape));
+
+			// A print that the size filter drops leaves a full tape as it is.
+			AcmeMagicTape full = new AcmeMagicTape { MaxRows = 2, MinimumSize = 5 };
+			Run(full, Host.Tape(Host.Last(100, 5), Host.Last(100.25, 5), Host.Last(100.5, 1)));
+			Assert.Equal(new[] { "100 5 Up", "100.25 5 Up" }, Tape(full));
 		}
 
 		[Fact]
@@ -55,15 +60,15 @@ namespace AcmeIndicators.Tests
 		public void FiltersSmallPrintsInSessionAndEthPrintsByShowAllEth()
 		{
 			DateTime evening = Host.Day.AddHours(17);
-			var prints = Host.Tape(Host.Last(100, 3), Host.Last(100.25, 7)).Concat(new[] { Host.Print(evening, 100.5, 1) }).ToList();
+			var prints = Host.Tape(Host.Last(100, 3), Host.Last(100.25, 7)).Concat(new[] { Host.Print(evening, 100.5, 1), Host.Print(evening.AddSeconds(1), 100.75, 6) }).ToList();
 
 			AcmeMagicTape all = new AcmeMagicTape { MinimumSize = 5 };
 			Run(all, prints);
-			Assert.Equal(new[] { "100.25 7 Up", "100.5 1 Up" }, Tape(all));
+			Assert.Equal(new[] { "100.25 7 Up", "100.5 1 Up", "100.75 6 Up" }, Tape(all));
 
 			AcmeMagicTape session = new AcmeMagicTape { MinimumSize = 5, ShowAllETH = false };
 			Run(session, prints);
-			Assert.Equal(new[] { "100.25 7 Up" }, Tape(session));
+			Assert.Equal(new[] { "100.25 7 Up", "100.75 6 Up" }, Tape(session));
 		}
 
 		[Fact]

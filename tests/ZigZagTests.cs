@@ -5,6 +5,7 @@ using System.Drawing.Drawing2D;
 using System.IO;
 using System.Linq;
 using HostStandIn;
+using NinjaTrader.Cbi;
 using NinjaTrader.Data;
 using NinjaTrader.Indicator;
 using Xunit;
@@ -106,6 +107,14 @@ namespace AcmeIndicators.Tests
 			ReplayChart dotted = Host.Start(new AcmeZigZag { ZZHColor = Color.Blue, ZZLColor = Color.Green, LineColor = Color.Red, LineStyle = DashStyle.Dot }, Labelled, DateTime.MaxValue);
 			Assert.InRange(Host.Count(dotted.Paint(200, 200), Color.Red, 100), 1, Host.Count(bitmap, Color.Red, 100) * 3 / 4);
 			Host.NoErrors(dotted);
+
+			// Like swings in cents, on a tick of 0.01: the low's leg of 0.29 is 29 ticks.
+			var cents = Host.Closes(Open, 100, 100.1, 100.2, 100.29, 100.2, 100.1, 100, 100.1, 100.2, 100.3, 100.4, 100.3).Concat(Host.Bar(Open.AddMinutes(12), 100.3, 101, 99.6, 100.35))
+				.Concat(Host.Closes(Open.AddMinutes(13), 100.35, 100.35, 100.35, 100.35));
+			ReplayChart cent = Host.Start(new AcmeZigZag { SwingValue = 0.05, ZZLColor = Color.Green }, cents, DateTime.MaxValue,
+				instrument: new Instrument("ES 03-26", new MasterInstrument(0.01, Host.Rth)));
+			Assert.Single(Host.FindText(cent.Paint(200, 200), "\u25B5\n29t (3b/3m)", LabelFont(), Color.Green, Host.Centre()));
+			Host.NoErrors(cent);
 		}
 
 		[Fact]

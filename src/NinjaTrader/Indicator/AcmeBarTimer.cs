@@ -200,8 +200,11 @@ namespace NinjaTrader.Indicator
 				}
 				catch(System.Exception)
 				{
-					// reset the graphics properties should
-					// an exception be thrown while drawing
+				}
+				finally
+				{
+					// reset the graphics properties, whether or
+					// not an exception was thrown while drawing
 					graphics.SmoothingMode = oldMode;
 					graphics.TextRenderingHint = oldTextHint;
 				}

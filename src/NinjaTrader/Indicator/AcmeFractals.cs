@@ -138,6 +138,9 @@ namespace NinjaTrader.Indicator
 
             if (labelBrush != null)
                 labelBrush.Dispose();
+
+            if (centerFormat != null)
+                centerFormat.Dispose();
         }
 
         #endregion
@@ -197,6 +200,12 @@ namespace NinjaTrader.Indicator
                         nakedFractals.Add(idx, nf);
                     }
                 }
+            }
+            else
+            {
+                // A later tick of the same bar that breaks the swing drops the bar's fractal.
+                fractals.Remove(idx);
+                nakedFractals.Remove(idx);
             }
 
             if (showNakedFractals && nakedFractals.Count > 0)

@@ -136,6 +136,15 @@ namespace NinjaTrader.Indicator {
             if (labelFont != null) {
                 labelFont.Dispose();
             }
+            if (formatLeft != null) {
+                formatLeft.Dispose();
+            }
+            if (formatRight != null) {
+                formatRight.Dispose();
+            }
+            if (formatCenter != null) {
+                formatCenter.Dispose();
+            }
         }
 
         protected override void OnBarUpdate() {

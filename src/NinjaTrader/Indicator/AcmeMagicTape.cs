@@ -125,31 +125,30 @@ namespace NinjaTrader.Indicator
 					// the most recent cached quote, which is 0.0 until the first quote arrives.
 					if (e.MarketDataType == MarketDataType.Last)
 					{
-						// remove oldest print entry
-						if (trades.Count >= maxRows)
-							trades.Dequeue();
-
 						long vol = e.Volume;
 						// Direction is computed before the session and size filter, so filtered
 						// trades still move the last-price reference used by the next trade.
 						TapePrint tp = new TapePrint(e.Time, e.Price, vol, GetTickDirection(e.Price, lastBid, lastAsk));
 
 						// Outside the session with ShowAllETH set, every trade is queued
-						// regardless of size. Outside the session with ShowAllETH cleared, the
-						// next test fails on InSession and the trade is dropped even when it meets
-						// the minimum size.
+						// regardless of size. Otherwise, in or out of the session, the trade is
+						// queued only when it meets the minimum size.
 						if (!Instrument.MasterInstrument.Session.InSession(e.Time, Bars.Period, true) && this.showAllETH == true)
 						{
 							// in ETH and we're showing all, ignore the filter
 							this.trades.Enqueue(tp);
 						}
-						else if (Instrument.MasterInstrument.Session.InSession(e.Time, Bars.Period, true) && vol >= this.minimumSize)
+						else if (vol >= this.minimumSize)
 						{
-							// in session and vol meets minimum size requirements, queue up
+							// vol meets minimum size requirements, queue up
 							this.trades.Enqueue(tp);
 						}
 						else
 							return;
+
+						// remove oldest print entry, once a trade has taken its place
+						if (trades.Count > maxRows)
+							trades.Dequeue();
 
 						// now see if we play a sound
 						if (vol >= this.blockSize)
@@ -362,6 +361,7 @@ namespace NinjaTrader.Indicator
 
 					if (this.showHeader == true)
 						graphics.DrawString(noInfo, tapeFont, textLabelBrush, rect, format);
+					format.Dispose();
 				}
 			}
 			finally

@@ -121,6 +121,12 @@ namespace NinjaTrader.Indicator
         tapePen.Dispose ();
       if (tapeFont != null)
         tapeFont.Dispose ();
+      if (formatRight != null)
+        formatRight.Dispose ();
+      if (formatLeft != null)
+        formatLeft.Dispose ();
+      if (formatCenter != null)
+        formatCenter.Dispose ();
     }
 
     /// <summary />
@@ -282,7 +288,7 @@ namespace NinjaTrader.Indicator
         // The buy area runs from the top of the chart down to one row above the middle row, and
         // the sell area runs from one row below it to the bottom.
         float yHeight = yMid - bounds.Top - rowHeight;
-        float yHeight2 = bounds.Bottom - yMid + rowHeight;
+        float yHeight2 = bounds.Bottom - yMid - rowHeight;
 
         tapeBrush.Color = ChartControl.BackColor;
         graphics.FillRectangle(tapeBrush, horizontalStyle == AMT2HorizontalStyle.Left ?

@@ -85,6 +85,7 @@ namespace NinjaTrader.Indicator {
 			if (labelFont != null) labelFont.Dispose();
 			if (nakedTargetPen != null) nakedTargetPen.Dispose();
 			if (labelBrush != null) labelBrush.Dispose();
+			if (centerFormat != null) centerFormat.Dispose();
 		}
 
 		#endregion

@@ -126,6 +126,21 @@ namespace NinjaTrader.Indicator
                 titleFont.Dispose();
                 titleFont = null;
             }
+            if (formatLeft != null)
+            {
+                formatLeft.Dispose();
+                formatLeft = null;
+            }
+            if (formatRight != null)
+            {
+                formatRight.Dispose();
+                formatRight = null;
+            }
+            if (formatCenter != null)
+            {
+                formatCenter.Dispose();
+                formatCenter = null;
+            }
 
             base.OnTermination();
         }

@@ -18,8 +18,9 @@ namespace NinjaTrader.Indicator
 		public static int DecimalsForTickSize(double tickSize)
 		{
 			// turn the number into a string and count the characters
-			// to get the number of decimal places
-			return (tickSize.ToString(".0#######").Length - 1);
+			// after the decimal point to get the number of decimal places
+			string digits = tickSize.ToString("0.########", System.Globalization.CultureInfo.InvariantCulture);
+			return (digits.IndexOf('.') < 0 ? 0 : digits.Length - digits.IndexOf('.') - 1);
 		}
 
 		public static string GetCleanFileName(string fn)

@@ -143,6 +143,9 @@ namespace NinjaTrader.Indicator
             
             if (linePen != null)
                 linePen.Dispose();
+
+            if (centerFormat != null)
+                centerFormat.Dispose();
         }
 
         protected override void OnBarUpdate()
@@ -468,8 +471,9 @@ namespace NinjaTrader.Indicator
 										{
 											// The change is expressed as a whole number of ticks,
 											// with any remainder truncated. For example, a change
-											// of 2.5 with TickSize 0.25 gives 10t.
-											swingDifference = (int)(Math.Abs(swingDelta) / TickSize);
+											// of 2.5 with TickSize 0.25 gives 10t. The quotient is
+											// rounded to 6 places first, so 0.3 / 0.01 gives 30t.
+											swingDifference = (int)Math.Round(Math.Abs(swingDelta) / TickSize, 6);
                                             
 											if (showSwingSize)
 												swingLabels += swingDifference + "t";
