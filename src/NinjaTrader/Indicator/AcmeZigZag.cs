@@ -472,7 +472,7 @@ namespace NinjaTrader.Indicator
 											// The change is expressed as a whole number of ticks,
 											// with any remainder truncated. For example, a change
 											// of 2.5 with TickSize 0.25 gives 10t. The quotient is
-											// rounded to 6 places first, so 0.3 / 0.01 gives 30t.
+											// rounded to 6 places first, so 0.29 / 0.01 gives 29t.
 											swingDifference = (int)Math.Round(Math.Abs(swingDelta) / TickSize, 6);
                                             
 											if (showSwingSize)
