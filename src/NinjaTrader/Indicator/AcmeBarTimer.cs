@@ -190,12 +190,12 @@ namespace NinjaTrader.Indicator
 						// The font height is a percent of the chart height, e.g. 400 pixels at
 						// size 10 gives 40 pixels. The measured size is halved to centre the text
 						// in the bounds.
-						SizeF sizf = graphics.MeasureString(Instrument.FullName, font);
+						SizeF textSize = graphics.MeasureString(Instrument.FullName, font);
 
 						// draw the watermark
 						graphics.DrawString(Instrument.FullName, font, this.watermarkBrush,
-							bounds.Left + (bounds.Width/2) - (sizf.Width / 2),
-							bounds.Top + (bounds.Height/2) - (sizf.Height / 2));
+							bounds.Left + (bounds.Width/2) - (textSize.Width / 2),
+							bounds.Top + (bounds.Height/2) - (textSize.Height / 2));
 					}
 				}
 				catch(System.Exception)

@@ -394,11 +394,11 @@ namespace NinjaTrader.Indicator
 
                         if (showNakedFractalLabels && f.IsNaked)
                         {
-                            SizeF labelFontSize = graphics.MeasureString(price, labelFont);
+                            SizeF labelSize = graphics.MeasureString(price, labelFont);
 
                             // The tag is 10% larger than the measured text to give it padding.
-                            int tagWidth = (int)(labelFontSize.Width * 1.1f);
-                            int tagHeight = (int)(labelFontSize.Height * 1.1f);
+                            int tagWidth = (int)(labelSize.Width * 1.1f);
+                            int tagHeight = (int)(labelSize.Height * 1.1f);
                             // The tag ends lineWidth pixels short of the line's end so that it
                             // does not overlap the pen stroke, and it is vertically centred on the
                             // level.

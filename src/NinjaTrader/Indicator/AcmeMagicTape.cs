@@ -21,7 +21,7 @@ namespace NinjaTrader.Indicator
 		/// Buy/sell classification of a print. None appears only until the first direction is
 		/// established.
 		/// </summary>
-		private enum AMTTD
+		private enum TickDirection
 		{
 			None,
 			Up,
@@ -36,9 +36,9 @@ namespace NinjaTrader.Indicator
 			public DateTime When;
 			public double Price;
 			public long Volume;
-			public  AMTTD Direction;
+			public  TickDirection Direction;
 
-			public TapePrint(DateTime w, double p, long v, AMTTD td)
+			public TapePrint(DateTime w, double p, long v, TickDirection td)
 			{
 				this.When = w;
 				this.Price = p;
@@ -79,7 +79,7 @@ namespace NinjaTrader.Indicator
 		private bool useBoldTapeFont = false;
 		private AMTAttachment attachTo = AMTAttachment.Right;
 		private double priceDirectionRef = 0.0;
-		private AMTTD tickDirectionRef = AMTTD.None;
+		private TickDirection tickDirectionRef = TickDirection.None;
 		private AMTMode tapeMode = AMTMode.UpDownTick;
 		private Queue trades;					// queue gives first-in, first-out object
 
@@ -156,9 +156,9 @@ namespace NinjaTrader.Indicator
 							// Only trades that reached the queue can sound. A block with no
 							// direction (None) plays nothing, and each side's sound plays only
 							// when CanSoundOff accepts its file name.
-							if (AcmeUtils.CanSoundOff(this.buyBlockSound) && tp.Direction == AMTTD.Up)
+							if (AcmeUtils.CanSoundOff(this.buyBlockSound) && tp.Direction == TickDirection.Up)
 								AcmeUtils.SoundOff(this.buyBlockSound);
-							else if (AcmeUtils.CanSoundOff(this.sellBlockSound) && tp.Direction == AMTTD.Down)
+							else if (AcmeUtils.CanSoundOff(this.sellBlockSound) && tp.Direction == TickDirection.Down)
 								AcmeUtils.SoundOff(this.sellBlockSound);
 						}
 					}
@@ -187,24 +187,24 @@ namespace NinjaTrader.Indicator
 		/// strictly between bid and ask keeps it as well. Before any signal it stays None, and the
 		/// first trade counts as Up whenever its price is above the initial 0.0 reference.
 		/// </summary>
-		private AMTTD GetTickDirection(double price, double bid, double ask)
+		private TickDirection GetTickDirection(double price, double bid, double ask)
 		{
 			if (this.tapeMode == AMTMode.UpDownTick)
 			{
 				// Example in UpDownTick mode: prices 10.00, 10.25, 10.25, 10.00 give Up, Up, Up,
 				// Down.
 				if (price > this.priceDirectionRef)
-					this.tickDirectionRef = AMTTD.Up;
+					this.tickDirectionRef = TickDirection.Up;
 				else if (price < this.priceDirectionRef)
-					this.tickDirectionRef = AMTTD.Down;
+					this.tickDirectionRef = TickDirection.Down;
 			}
 			else if (this.tapeMode == AMTMode.BidAsk)
 			{
 				// transaction at ask or greater
 				if (price >= ask)
-					this.tickDirectionRef = AMTTD.Up;
+					this.tickDirectionRef = TickDirection.Up;
 				else if (price <= bid)
-					this.tickDirectionRef = AMTTD.Down;
+					this.tickDirectionRef = TickDirection.Down;
 			}
 
 			// save off reference point
@@ -248,7 +248,7 @@ namespace NinjaTrader.Indicator
 				{
 					float gutter = 4f;
 					float tapeColumn = xPos + gutter;
-					float headerRightColumn = 4f;
+					float headerTop = 4f;
 					float fieldGutter = tapeFontSize * 2f;
 					float headerGutter = tapeFontSize * 2.25f;
 					string when = "Time";
@@ -258,7 +258,7 @@ namespace NinjaTrader.Indicator
 					SizeF size = graphics.MeasureString(when, tapeFont);
 					// Rows start one text height plus 1.33 pixels below the top, leaving room for
 					// the header line.
-					float checkDelta = bounds.Top + (size.Height + 1.33f);
+					float rowsTop = bounds.Top + (size.Height + 1.33f);
 					int count = 0;
 					float yPos = 0;
 					Object[] items = trades.ToArray();
@@ -288,12 +288,12 @@ namespace NinjaTrader.Indicator
 
 						// A print with direction None keeps the brush of the previously drawn row.
 						// On the first row that brush is the label colour.
-						if (tp.Direction == AMTTD.Up)
+						if (tp.Direction == TickDirection.Up)
 						{
 							brush =  textBrushBuy;
 							textBackBrush.Color = uptickBackColor;
 						}
-						else if (tp.Direction == AMTTD.Down)
+						else if (tp.Direction == TickDirection.Down)
 						{
 							brush = textBrushSell;
 							textBackBrush.Color = downtickBackColor;
@@ -309,12 +309,12 @@ namespace NinjaTrader.Indicator
 							brush = this.textBrushMegaBlock;
 
 						// set Y position of each row
-						yPos = (size.Height * count) + checkDelta + 1f;
+						yPos = (size.Height * count) + rowsTop + 1f;
 
 						// if we have a back color, fill the rectangle in and allow a tiny bit of room for overlap
-						if (tp.Direction == AMTTD.Up && this.uptickBackColor.A > 0)
+						if (tp.Direction == TickDirection.Up && this.uptickBackColor.A > 0)
 							graphics.FillRectangle(textBackBrush, tapeColumn, yPos, tapeWidth, size.Height - 0.25f);
-						else if (tp.Direction == AMTTD.Down && this.downtickBackColor.A > 0)
+						else if (tp.Direction == TickDirection.Down && this.downtickBackColor.A > 0)
 							graphics.FillRectangle(textBackBrush, tapeColumn, yPos, tapeWidth, size.Height - 0.25f);
 
 						float colPos = tapeColumn;
@@ -324,7 +324,7 @@ namespace NinjaTrader.Indicator
 						// align with that row's column positions. The columns are measured per
 						// row, so later rows can drift left or right of the labels.
 						if (this.showHeader == true && index == items.Length-1)
-							graphics.DrawString(when, tapeFont, textLabelBrush, colPos, headerRightColumn);
+							graphics.DrawString(when, tapeFont, textLabelBrush, colPos, headerTop);
 
 						// The price column follows the measured time width plus a gutter of twice
 						// the font size, e.g. 14 for a size 7 font.
@@ -332,7 +332,7 @@ namespace NinjaTrader.Indicator
 						graphics.DrawString(prc, tapeFont, brush, colPos, yPos);	
 
 						if (this.showHeader == true && index == items.Length-1)
-							graphics.DrawString(price, tapeFont, textLabelBrush, colPos, headerRightColumn);
+							graphics.DrawString(price, tapeFont, textLabelBrush, colPos, headerTop);
 
 						// The quantity column uses a gutter of 2.25 times the font size, e.g.
 						// 15.75 for a size 7 font.
@@ -340,7 +340,7 @@ namespace NinjaTrader.Indicator
 						graphics.DrawString(vol + (blocks != null ? "  " + blocks : string.Empty), tapeFont, brush, colPos, yPos);
 
 						if (this.showHeader == true && index == items.Length-1)
-							graphics.DrawString(volume, tapeFont, textLabelBrush, colPos, headerRightColumn);
+							graphics.DrawString(volume, tapeFont, textLabelBrush, colPos, headerTop);
 
 						count++;
 						// The block marker is reset so that it does not carry into the next row.

@@ -464,9 +464,8 @@ namespace NinjaTrader.Indicator
           float indLen = scaleWidth;
           float indWidth =  9;
 
-          // Despite its name, this is a distance. The marker moves away from its start by
-          // imbalance times this value.
-          float imbalOpacity = bounds.Top + bounds.Height / 2f;
+          // The marker moves away from its start by imbalance times this distance.
+          float imbalDistance = bounds.Top + bounds.Height / 2f;
           float imbalYPos = yMid - indWidth / 2;
           if (imbalSellVol > imbalBuyVol)
           {
@@ -565,7 +564,7 @@ namespace NinjaTrader.Indicator
           if (imbalance > 0)
           {
             // Buy-heavy pushes the marker upward, clamped so it never leaves the top of the chart.
-            imbalYPos = imbalYPos - (imbalOpacity * (float)imbalance) - rowHeight - indWidth / 2 - 2;
+            imbalYPos = imbalYPos - (imbalDistance * (float)imbalance) - rowHeight - indWidth / 2 - 2;
             if (imbalYPos < bounds.Top)
             {
               imbalYPos = bounds.Top;
@@ -575,7 +574,7 @@ namespace NinjaTrader.Indicator
           {
             // Sell-heavy pushes it downward, clamped so the whole marker height stays above the
             // bottom.
-            imbalYPos = imbalYPos + (float)(imbalOpacity * -imbalance) + rowHeight + indWidth / 2 - 2;
+            imbalYPos = imbalYPos + (float)(imbalDistance * -imbalance) + rowHeight + indWidth / 2 - 2;
             if (imbalYPos > bounds.Bottom - indWidth)
             {
               imbalYPos = bounds.Bottom - indWidth;

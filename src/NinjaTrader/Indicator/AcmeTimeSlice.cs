@@ -244,7 +244,7 @@ namespace NinjaTrader.Indicator
                         int endX = ChartControl.GetXByTime(end);
                         // This is the inner width between the two borders. For example, with
                         // startX 100, endX 160 and a border width of 2 it is 56.
-                        int painMustGoOnWidth = endX - startX - borderWidth * 2;
+                        int innerWidth = endX - startX - borderWidth * 2;
 
                         // Slices that end left of the visible area are skipped. Slices to the
                         // right are still drawn and end up clipped.
@@ -279,13 +279,13 @@ namespace NinjaTrader.Indicator
                                     titleLocationStyle == ATSTitleLocation.Both)
                                 {
                                     DrawTitle(graphics, bounds, startX, endX,
-                                        painMustGoOnWidth, startTime, end, ATSTitleLocation.Top);
+                                        innerWidth, startTime, end, ATSTitleLocation.Top);
                                 }
                                 if (titleLocationStyle == ATSTitleLocation.Bottom ||
                                     titleLocationStyle == ATSTitleLocation.Both)
                                 {
                                     DrawTitle(graphics, bounds, startX, endX,
-                                        painMustGoOnWidth, startTime, end, ATSTitleLocation.Bottom);
+                                        innerWidth, startTime, end, ATSTitleLocation.Bottom);
                                 }
                             }
                         }

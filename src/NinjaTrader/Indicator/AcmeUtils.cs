@@ -95,19 +95,19 @@ namespace NinjaTrader.Indicator
 			}
 		}
 
-		public static string FileNameFor(string i, string stn, Period p)
+		public static string FileNameFor(string instrument, string templateName, Period period)
 		{
-			return FileNameFor(i, stn, p, null);
+			return FileNameFor(instrument, templateName, period, null);
 		}
 
-		public static string FileNameFor(string i, string stn, Period p, string sfx)
+		public static string FileNameFor(string instrument, string templateName, Period period, string suffix)
 		{
 			// replace invalid characters whether we're getting the fill
 			// or path and filename
 			string s;
-			s = stn;
+			s = templateName;
 			string f;
-			f = i;
+			f = instrument;
 			foreach (char c in Path.GetInvalidFileNameChars())
 			{
 				s = s.Replace(c, ' ');
@@ -118,8 +118,8 @@ namespace NinjaTrader.Indicator
 			// ".csv". An empty suffix adds no extra delimiter.
 			return(
 				f + SEGMENT_DELIMITER
-				+ p + SEGMENT_DELIMITER
-				+ s + (!string.IsNullOrEmpty(sfx) ? SEGMENT_DELIMITER + sfx : string.Empty)
+				+ period + SEGMENT_DELIMITER
+				+ s + (!string.IsNullOrEmpty(suffix) ? SEGMENT_DELIMITER + suffix : string.Empty)
 				+ ".csv");
 		}
 	}
