@@ -237,8 +237,6 @@ namespace NinjaTrader.Indicator {
                 float width;
                 for (int i = 0; i < aibs.Count; i++) {
                     aib = aibs[i];
-                    sx = 0;
-                    ex = 0;
                     GetAIBX(aib, out sx, out ex);
                     // Ranges wholly outside the visible bounds are skipped before any drawing work
                     // is done.

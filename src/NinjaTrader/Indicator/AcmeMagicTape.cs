@@ -242,7 +242,7 @@ namespace NinjaTrader.Indicator
 				// edge.
 				float xPos = this.attachTo == AMTAttachment.Left ? bounds.Left : bounds.Right - this.tapeWidth;
 
-				graphics.FillRectangle(backgroundBrush, xPos, (float) bounds.Top, (float) tapeWidth, (float) bounds.Height);
+				graphics.FillRectangle(backgroundBrush, xPos, bounds.Top, tapeWidth, bounds.Height);
 
 				if (this.trades.Count > 0)
 				{
@@ -354,7 +354,7 @@ namespace NinjaTrader.Indicator
 					// This text is shown whenever the queue is empty, including live before the
 					// first trade passes the filter.
 					SizeF size = graphics.MeasureString(noInfo, tapeFont);
-					RectangleF rect = new RectangleF(xPos, (float) bounds.Top, tapeWidth, size.Height * 1.33f);
+					RectangleF rect = new RectangleF(xPos, bounds.Top, tapeWidth, size.Height * 1.33f);
 					StringFormat format = new StringFormat();
 					format.LineAlignment = StringAlignment.Center;
 					format.Alignment = StringAlignment.Center;

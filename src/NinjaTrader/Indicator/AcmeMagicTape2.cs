@@ -104,7 +104,7 @@ namespace NinjaTrader.Indicator
       tapePen = new Pen(Color.Empty, 1);
 
       // The size is given in pixels, so rows keep the same height regardless of screen DPI.
-      tapeFont = new Font("Segoe UI Symbol", (float)tapeFontSize,
+      tapeFont = new Font("Segoe UI Symbol", tapeFontSize,
         this.ChartControl.Font.Style, GraphicsUnit.Pixel);
 
       ChartControl.Refresh ();
@@ -500,12 +500,12 @@ namespace NinjaTrader.Indicator
           if (imbalance > 0)
           {
             buyBkgAlpha = 255;
-            tapeBrush.Color = (buyColor);
+            tapeBrush.Color = buyColor;
           }
           else if (imbalance < 0)
           {
             sellBkgAlpha = 255;
-            tapeBrush.Color = (sellColor);
+            tapeBrush.Color = sellColor;
           }
           else
           {

@@ -224,8 +224,6 @@ namespace NinjaTrader.Indicator
                     // A duration of zero, which is the default, draws nothing for any date.
                     if (duration >= 1)
                     {
-                        SolidBrush fillBrush = shadingBrush;
-                        Pen borderPen = this.borderPen;
                         DateTime start = date + startTime.TimeOfDay;
                         DateTime end = start.AddMinutes(duration);
                         // Windows that end before the first loaded bar are skipped. A window that
@@ -262,7 +260,7 @@ namespace NinjaTrader.Indicator
                             // Fully transparent colors skip the drawing calls altogether.
                             if (shadingColor.A > 0)
                             {
-                                graphics.FillRectangle(fillBrush, startX, bounds.Top,
+                                graphics.FillRectangle(shadingBrush, startX, bounds.Top,
                                     endX - startX, bounds.Height);
                             }
                             if (borderColor.A > 0)
@@ -313,7 +311,6 @@ namespace NinjaTrader.Indicator
             // the chart background for the box, then the title color for the text. Its own color
             // is restored before returning, so the next slice still shades correctly.
             SolidBrush fontBrush = shadingBrush;
-            Pen borderPen = this.borderPen;
             string text = showTitle ? title : string.Empty;
             if (showRange)
             {

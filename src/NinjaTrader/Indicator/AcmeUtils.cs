@@ -104,10 +104,8 @@ namespace NinjaTrader.Indicator
 		{
 			// replace invalid characters whether we're getting the fill
 			// or path and filename
-			string s;
-			s = templateName;
-			string f;
-			f = instrument;
+			string s = templateName;
+			string f = instrument;
 			foreach (char c in Path.GetInvalidFileNameChars())
 			{
 				s = s.Replace(c, ' ');

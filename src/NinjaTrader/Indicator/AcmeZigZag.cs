@@ -428,7 +428,7 @@ namespace NinjaTrader.Indicator
 									if (isFirstRendering || x2 >= bounds.Left)
                                     {
                                         var drawHigh = 0.0;
-                                        var label = (String)null;
+                                        string label = null;
                                         
 										// Compute the difference between this and the previous swing
 										var swingDelta = Instrument.MasterInstrument.Round2TickSize(value - lastPlottedValue);
