@@ -22,7 +22,7 @@ namespace NinjaTrader.Indicator
     public class AcmeZigZag : Indicator
     {
         // Export data folder
-        string fieldSeparator = ",";
+        string fieldSeparator = AcmeUtils.FIELD_DELIMITER;
         private int tickDecimals;
         /// <summary>
         /// The default is a folder under the user's documents. It is created on the first export.
@@ -108,7 +108,7 @@ namespace NinjaTrader.Indicator
 				exportedZZs = new HashSet<int>();
 				// The file name includes the magnitude and the measurement type, so different
 				// settings on the same instrument write separate files.
-				exportFile = exportFolder + AcmeUtils.FileNameFor(Instrument.FullName + "-" + swingValue + swingType, Bars.Session.TemplateName, Bars.BarsType.Period);
+				exportFile = exportFolder + AcmeUtils.FileNameFor(Instrument.FullName + AcmeUtils.SEGMENT_DELIMITER + swingValue + swingType, Bars.Session.TemplateName, Bars.BarsType.Period);
 			}
 			
 			// Infinite lookback is needed because swings are rewritten any number of bars back,
